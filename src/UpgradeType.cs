@@ -1,0 +1,8 @@
+public enum UpgradeType
+{
+	ENGINE,
+	GEARBOX,
+	NITRO,
+	TYRES,
+	WEIGHT
+}

@@ -1,0 +1,44 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior (DisableTestParallelization = true)]
+
+// Each test starts the game as the example does, on a save file of its own.
+public abstract class GameTest
+{
+	protected GameTest ()
+	{
+		if (CommonScript.i)
+			Object.Destroy (CommonScript.i.gameObject);
+		PlayerPrefs.path = Path.GetTempFileName ();
+		Host.quit = false;
+		Program.Start ();
+	}
+
+	protected static MenuScript menu
+	{
+		get { return Object.FindObjectOfType<MenuScript> (); }
+	}
+
+	protected static CommonScript common
+	{
+		get { return CommonScript.i; }
+	}
+
+	// Quits and starts again on the same save file.
+	protected static void Restart ()
+	{
+		Object.Destroy (CommonScript.i.gameObject);
+		PlayerPrefs.path = PlayerPrefs.path;
+		Program.Start ();
+	}
+
+	protected static string Run (params string[] lines)
+	{
+		string screen = null;
+		foreach (string line in lines)
+			screen = Program.Run (line);
+		return screen;
+	}
+}
