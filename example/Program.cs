@@ -121,6 +121,8 @@ public static class Program
 				else if (component is Game game)
 					lines.Add ("rpm needle " + Show (game.sprite.transform.rotation.eulerAngles.z) + " degrees, traction light " + (game.tcObj.activeSelf ? "on" : "off"));
 			}
+			if (obj.name == "selector")
+				lines.Add (path + ": at x " + Show (obj.transform.position.x));
 			if (obj.name == "tableSettings")
 				lines.Add ("music " + (CommonScript.i.music ? "on" : "off") + " (volume " + Show (Object.FindObjectOfType<MenuScript> ().audioSource.volume) + "), sounds " + (CommonScript.i.sounds ? "on" : "off"));
 		}

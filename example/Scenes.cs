@@ -69,6 +69,7 @@ public static class Scenes
 			GameObject graphic = Child (button, "ButtonGraphic");
 			Child<tk2dClippedSprite> (graphic, "starsActive");
 			button.selection = Child (graphic, "selected");
+			button.selection.SetActive (type == "engine");
 			upgradeButtons.Add (button);
 		}
 		menu.upgradeButton = upgradeButtons.ToArray ();
@@ -80,7 +81,11 @@ public static class Scenes
 		Child<tk2dSprite> (menu.careerMap, "sprite");
 		Child<tk2dClippedSprite> (menu.careerMap, "clippedSprite");
 		for (int stage = 1; stage <= 6; stage++)
-			Child (menu.careerMap, "stage " + stage).transform.localPosition = new Vector3 (stage * 10, 0, 0);
+		{
+			tk2dSprite marker = Child<tk2dSprite> (menu.careerMap, "stage " + stage);
+			marker.SetSprite ("marker");
+			marker.transform.localPosition = new Vector3 (stage * 10, 0, 0);
+		}
 		Child (menu.careerMap, "selector");
 		Child (menu.careerMap, "btns");
 		for (int enemy = 1; enemy <= 6; enemy++)
