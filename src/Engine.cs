@@ -867,7 +867,7 @@ public class Engine : MonoBehaviour {
     public void ActivateNitro()
     {
         CommonScript.i.playSound(CommonScript.i.clipNitro, AI ? 0.5f : 1f);
-        nitroActive = true;
+        nitroActive = nitroPower > 0;
     }
 
     float AINitroStartRpm;
