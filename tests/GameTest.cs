@@ -1,11 +1,13 @@
+using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 [assembly: CollectionBehavior (DisableTestParallelization = true)]
 
 // Each test starts the game as the example does, on a save file of its own.
-public abstract class GameTest
+public abstract class GameTest : IDisposable
 {
 	protected GameTest ()
 	{
@@ -14,6 +16,11 @@ public abstract class GameTest
 		PlayerPrefs.path = Path.GetTempFileName ();
 		Host.quit = false;
 		Program.Start ();
+	}
+
+	public void Dispose ()
+	{
+		File.Delete (PlayerPrefs.path);
 	}
 
 	protected static MenuScript menu
