@@ -1166,7 +1166,7 @@ public class MenuScript : MonoBehaviour
 			CommonScript.i.SaveBool (colorItems [colorSelected].colorName, true);
 			btnBuy.gameObject.SetActive (false);
 			CommonScript.i.carItem [CommonScript.i.carSelected].color = colorItems[colorSelected].colorName;
-			CommonScript.i.SaveCar (CommonScript.i.carSelected);
+			CommonScript.i.SaveGame ();
 			CommonScript.i.playSound (CommonScript.i.clipShake, 1f);
 		} else
 		{

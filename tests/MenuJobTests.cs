@@ -107,6 +107,7 @@ public class MenuJobTests : GameTest
 		Restart ();
 		Assert.Equal ("White", common.carItem [0].color);
 		Assert.True (common.LoadBool ("Red"));
+		Assert.Equal (1500, common.cash);
 	}
 
 	[Fact]
