@@ -51,13 +51,7 @@ namespace UnityEngine
 		{
 			if (!obj)
 				return;
-			GameObject gameObject = obj as GameObject;
-			if (gameObject == null)
-			{
-				obj.destroyed = true;
-				((Component)obj).gameObject.components.Remove ((Component)obj);
-				return;
-			}
+			GameObject gameObject = (GameObject)obj;
 			gameObject.DestroyTree ();
 			gameObject.transform.parent = null;
 		}
