@@ -757,7 +757,7 @@ public class MenuScript : MonoBehaviour
 	void ModeUpgrade (bool showBack)
 	{
 		mode = MODE_UPGRADE;
-		SetUpgradeInfo ();
+		ActivateUpgradeButton (UpgradeType.ENGINE);
 
 		HideGarage (false);
 		ShowUpgrade (showBack);
@@ -867,9 +867,10 @@ public class MenuScript : MonoBehaviour
             btnBack.Hide(true);
         tableColor.Hide(true);
         btnColor.Hide(true);
-		// Leaving the colour view re-applies the car's saved colour, dropping any colour previewed
-		// but not bought.
+		// Leaving the colour view re-applies the car's saved colour and selects it again, dropping
+		// any colour previewed but not bought.
 		carScript.SetColor (CommonScript.i.carItem [CommonScript.i.carSelected].color);
+		SelectColor (CommonScript.i.carItem [CommonScript.i.carSelected].color);
 	}
 
 	void HideSettings (bool hideBack)
@@ -1117,7 +1118,7 @@ public class MenuScript : MonoBehaviour
 		{
 			if (colorItems[i].colorName.Equals(colorId))
 			{
-                
+				colorSelected = i;
 				colorItems [i].Select (true);
 			} else
 			{
@@ -1158,8 +1159,8 @@ public class MenuScript : MonoBehaviour
 	void BuyColor ()
 	{
         
-		// Payment is taken from the item last clicked in SetColor (colorSelected).
-		if (CommonScript.i.cash >= colorItems [colorSelected].price)
+		// Payment is taken for the selected colour (colorSelected) only while it is still locked.
+		if (!colorItems [colorSelected].owned && CommonScript.i.cash >= colorItems [colorSelected].price)
 		{
 			CommonScript.i.cash -= colorItems [colorSelected].price;
 			colorItems [colorSelected].Locked (false);
@@ -1168,7 +1169,7 @@ public class MenuScript : MonoBehaviour
 			CommonScript.i.carItem [CommonScript.i.carSelected].color = colorItems[colorSelected].colorName;
 			CommonScript.i.SaveGame ();
 			CommonScript.i.playSound (CommonScript.i.clipShake, 1f);
-		} else
+		} else if (!colorItems [colorSelected].owned)
 		{
 			ShowNotEnoughMoney ();
 		}

@@ -102,7 +102,11 @@ public class MenuJobTests : GameTest
 
 		Run ("SetColor Blue", "Escape");
 		Assert.Equal (0.85f, menu.carScript.baseColor.r);
-		Run ("ColorClicked", "SetColor White");
+		// Back in the view, Buy pays neither for the car's own colour nor for the one left unbought.
+		Run ("ColorClicked", "BuyClick");
+		Assert.Equal (1500, common.cash);
+		Assert.Equal ("Red", common.carItem [0].color);
+		Run ("SetColor White");
 		Assert.Equal ("White", common.carItem [0].color);
 		Restart ();
 		Assert.Equal ("White", common.carItem [0].color);
