@@ -205,7 +205,7 @@ public class Engine : MonoBehaviour {
             }
             else if (tractionInactiveDuration > 0.5f)
             {
-                smoke[i].SetEmissionRate(smoke[i].GetEmissionRate() - 300 * Time.deltaTime);
+                smoke[i].SetEmissionRate(Mathf.Max(0, smoke[i].GetEmissionRate() - 300 * Time.deltaTime));
             }
         }
     }
@@ -909,7 +909,7 @@ public class Engine : MonoBehaviour {
         if (finished)
             return;
 
-        if (currentGear < gearRatio.Count)
+        if (currentGear < gearRatio.Count && !changingGear)
         {
             StartCoroutine(ChangeGear(1));
         }
@@ -922,7 +922,7 @@ public class Engine : MonoBehaviour {
 
         // Downshifts are refused in the top 10% of the rev range so the limiter is not hit at
         // once.
-        if (currentGear > 1 && ValueToRPM(rpm) < maxRPM * 0.9f)
+        if (currentGear > 1 && ValueToRPM(rpm) < maxRPM * 0.9f && !changingGear)
         {
             StartCoroutine(ChangeGear(-1));
         }

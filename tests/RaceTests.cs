@@ -135,7 +135,7 @@ public class RaceTests : GameTest
 	}
 
 	[Fact]
-	public void GearDownIsRefusedNearTheLimiter ()
+	public void GearChangesAreRefusedNearTheLimiterAndDuringAnotherChange ()
 	{
 		Run ("QuickRaceClicked", "Race");
 		Engine car = game.player;
@@ -146,6 +146,10 @@ public class RaceTests : GameTest
 		car.rpm = 0.5f * car.rpmValue;
 		Run ("GearDown", "wait 0.1");
 		Assert.Equal (1, car.currentGear);
+
+		Run ("wait 1", "GearUp", "GearUp", "wait 1");
+		Assert.Equal (2, car.currentGear);
+		Assert.Equal (1, car.shiftCount);
 	}
 
 	// Launched the same way, the car goes as far with nitro fired as without when no nitro is bought;

@@ -123,6 +123,11 @@ namespace UnityEngine
 			return (float)Math.Round (f);
 		}
 
+		public static float Max (float a, float b)
+		{
+			return Math.Max (a, b);
+		}
+
 		public static int FloorToInt (float f)
 		{
 			return (int)Math.Floor (f);
