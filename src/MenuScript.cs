@@ -241,8 +241,7 @@ public class MenuScript : MonoBehaviour
 			int scaleStep = 60;
 			for (int j = 0; j < materialIndexList.Count; j++)
 			{
-				colorItems.Add (new ColorItem ());
-				colorItems [colorItems.Count - 1] = (Instantiate (colorPrefab.gameObject, Vector3.zero, Quaternion.identity) as GameObject).GetComponent <ColorItem> ();
+				colorItems.Add ((Instantiate (colorPrefab.gameObject, Vector3.zero, Quaternion.identity) as GameObject).GetComponent <ColorItem> ());
 				colorItems [colorItems.Count - 1].transform.parent = parent;
 				colorItems [colorItems.Count - 1].transform.localPosition = new Vector3 (x, y, 0);
 				colorItems [colorItems.Count - 1].transform.localScale = Vector3.one * 0.9f;				
