@@ -725,8 +725,8 @@ public class MenuScript : MonoBehaviour
 
 		for (int i = 0; i < enemyButtons.Count; i++)
 		{
-			tk2dSprite enemyType = enemyButtons [i].transform.FindChild ("ButtonGraphic/starsUnactive (1)").gameObject.GetComponent<tk2dSprite> ();
-			enemyType.SetSprite ("char " + (CommonScript.i.careerStageSelected + 1) + "_" + (i + 1));
+			tk2dSprite enemyAvatar = enemyButtons [i].transform.FindChild ("ButtonGraphic/starsUnactive (1)").gameObject.GetComponent<tk2dSprite> ();
+			enemyAvatar.SetSprite ("char " + (CommonScript.i.careerStageSelected + 1) + "_" + (i + 1));
 
 			// Avatars for races beyond the current progress are tinted 75% opaque black. Every
 			// toggle is cleared first, so only the selected enemy ends up on.
@@ -735,11 +735,11 @@ public class MenuScript : MonoBehaviour
 				enemyButtons [i].IsOn = false;				
 				Color temp = Color.black;
 				temp.a = 0.75f;
-				enemyType.color = temp;
+				enemyAvatar.color = temp;
 			} else
 			{
 				enemyButtons [i].IsOn = false;
-				enemyType.color = Color.white;
+				enemyAvatar.color = Color.white;
 			}
 			if (CommonScript.i.careerEnemySelected == i)
 				enemyButtons [i].IsOn = true;
@@ -1082,11 +1082,11 @@ public class MenuScript : MonoBehaviour
 
 	int colorSelected;
 
-	public void SetColor (string colorId)
+	public void SetColor (string colorName)
 	{
 		for (int i=0; i<colorItems.Count; i++)
 		{
-			if (colorItems [i].colorName.Equals (colorId))
+			if (colorItems [i].colorName.Equals (colorName))
 			{
 				colorSelected = i;
 
@@ -1111,11 +1111,11 @@ public class MenuScript : MonoBehaviour
 		}
 	}
 
-	void SelectColor (string colorId)
+	void SelectColor (string colorName)
 	{
 		for (int i = 0; i < colorItems.Count; i++)
 		{
-			if (colorItems[i].colorName.Equals(colorId))
+			if (colorItems[i].colorName.Equals(colorName))
 			{
 				colorSelected = i;
 				colorItems [i].Select (true);
