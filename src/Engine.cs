@@ -468,7 +468,7 @@ public class Engine : MonoBehaviour {
     {
         // rpm is in the same scaled unit as rpmValue: wheel rad/s times overall ratio gives engine
         // rad/s, times 60 over 2π gives RPM, divided by 500. Example: 10 m/s, r 0.34, xG 3, xD
-        // 3.44 gives about 4.83 in this unit.
+        // 3.44 gives about 5.8 in this unit.
         rpm = ((velo / wheel_r) * xG * xD * 60 / 6.2831f) / 500;
     }
 
